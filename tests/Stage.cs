@@ -102,6 +102,9 @@ internal static class Stage
                 close(savedError);
             }
         }
-        return File.ReadAllText(errorPath) + warnings;
+        string written = File.ReadAllText(errorPath);
+        File.Delete(inPath);
+        File.Delete(errorPath);
+        return written + warnings;
     }
 }
