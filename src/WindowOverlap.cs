@@ -144,10 +144,10 @@ public class WindowOverlap : MonoBehaviour
 
         int viewIndex = view.GetSiblingIndex();
         // Moving a child later in the list shifts the ones after it down by one, so when the
-        // container sits before the view the target is one less. With the view at 5 and the
-        // container at 2, asking for 4 leaves the container directly before the view, which keeps
-        // it drawn underneath the window's own UI.
-        int wanted = container.GetSiblingIndex() < viewIndex ? viewIndex - 1 : viewIndex;
+        // container sits before the view the target is the view's own index. With the view at 5
+        // and the container at 2, asking for 5 leaves the container directly after the view, which
+        // keeps it drawn on top of the window's own UI.
+        int wanted = container.GetSiblingIndex() < viewIndex ? viewIndex : viewIndex + 1;
         if (container.GetSiblingIndex() != wanted)
         {
             container.SetSiblingIndex(wanted);

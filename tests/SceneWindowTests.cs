@@ -67,7 +67,7 @@ public class SceneWindowTests
 
         RectTransform container = Find("A Overlap");
         RawImage crop = container.GetComponentsInChildren<RawImage>(false).Single();
-        Assert.Equal(a.transform.GetSiblingIndex() - 1, container.GetSiblingIndex());
+        Assert.Equal(a.transform.GetSiblingIndex() + 1, container.GetSiblingIndex());
         Assert.Equal(new Vector2(400f, 400f), container.offsetMax);
         Assert.Same(b.Texture, crop.texture);
         Assert.Equal(new Rect(0f, 0f, 0.25f, 0.5f), crop.uvRect);
@@ -94,7 +94,7 @@ public class SceneWindowTests
     }
 
     [Fact]
-    public void ContainerStaysBeforeTheWindowAndGoesWithIt()
+    public void ContainerStaysAfterTheWindowAndGoesWithIt()
     {
         Load(overlap: true);
         Player.Frame();
@@ -103,7 +103,7 @@ public class SceneWindowTests
         // Moved to the last of the four places, the window leaves its container behind, which then follows it.
         a.transform.SetSiblingIndex(3);
         Player.Frame();
-        Assert.Equal(a.transform.GetSiblingIndex() - 1, container.GetSiblingIndex());
+        Assert.Equal(a.transform.GetSiblingIndex() + 1, container.GetSiblingIndex());
 
         a.gameObject.SetActive(false);
         Assert.False(container.gameObject.activeSelf);
