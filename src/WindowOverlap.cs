@@ -99,7 +99,7 @@ public class WindowOverlap : MonoBehaviour
             // The crop picks out the same stretch of the other window's picture that the overlap covers.
             crop.uvRect = Normalize(overlap, theirs);
 
-            // and where the overlap falls inside this window, as parts of its size
+            // Where the overlap falls inside this window, as parts of its size.
             Rect inMine = Normalize(overlap, mine);
             crop.rectTransform.anchorMin = inMine.min;
             crop.rectTransform.anchorMax = inMine.max;
