@@ -36,17 +36,17 @@ public class SceneWindow : MonoBehaviour
 
     private readonly Vector3[] corners = new Vector3[4];
     private RawImage picture;
-    private Camera view;
+    private Camera cam;
 
     /// <summary>
     /// Whether the window shows things on this layer.
     /// </summary>
-    public bool Renders(int layer) => (view.cullingMask & (1 << layer)) != 0;
+    public bool Renders(int layer) => (cam.cullingMask & (1 << layer)) != 0;
 
     private void Awake()
     {
         picture = GetComponent<RawImage>();
-        view = GetComponentInChildren<Camera>();
+        cam = GetComponentInChildren<Camera>();
     }
 
     private void OnEnable() => active.Add(this);
@@ -64,13 +64,13 @@ public class SceneWindow : MonoBehaviour
         {
             Destroy(Texture);
             Texture = new RenderTexture(width, height, 24);
-            view.targetTexture = Texture;
+            cam.targetTexture = Texture;
             picture.texture = Texture;
         }
 
         // Looking straight at the window's rect, so it draws just what lies behind the window.
-        view.orthographic = true;
-        view.orthographicSize = rect.height / 2f;
-        view.transform.position = new Vector3(rect.center.x, rect.center.y, view.transform.position.z);
+        cam.orthographic = true;
+        cam.orthographicSize = rect.height / 2f;
+        cam.transform.position = new Vector3(rect.center.x, rect.center.y, cam.transform.position.z);
     }
 }
